@@ -47,7 +47,7 @@ namespace DokanNet.Logging
             {
                 Running = true;
                 // loggingLoop never returns normally, so Running is reset only if the loop throws.
-                Task.Run(() =>
+                Task.Factory.StartNew(() =>
                 {
                     loggingLoop();
                     Running = false;
