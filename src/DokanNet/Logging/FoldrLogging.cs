@@ -38,20 +38,23 @@ namespace DokanNet.Logging
         }
 
         /// <summary>
-        /// The check and the set are two separate locks, so two threads calling Kick together can
-        /// both see false and start two loops.
+        /// The check and the set are one step under lockObject, so threads calling Kick together
+        /// start one loop.
         /// </summary>
         public static void Kick()
         {
-            if (!Running)
+            lock (lockObject)
             {
-                Running = true;
-                // loggingLoop never returns normally, so Running is reset only if the loop throws.
-                Task.Factory.StartNew(() =>
+                if (!Running)
                 {
-                    loggingLoop();
-                    Running = false;
-                });
+                    Running = true;
+                    // loggingLoop never returns normally, so Running is reset only if the loop throws.
+                    Task.Factory.StartNew(() =>
+                    {
+                        loggingLoop();
+                        Running = false;
+                    });
+                }
             }
         }
 
@@ -135,6 +138,7 @@ namespace DokanNet.Logging
             {
                 // Opens in append mode and reopens once per batch, which releases the file between
                 // batches.
+                Directory.CreateDirectory(BaseDirectory);
                 using (System.IO.StreamWriter stream = (new StreamWriter(LoggingFilename, true)))
                     logBatchOfQueuedEntries(stream);
             }
@@ -174,7 +178,7 @@ namespace DokanNet.Logging
 
             // The default DateTime text has no milliseconds, so they are appended after a colon,
             // e.g. "…10:15:30:042" style.
-            String time = $"{entry.Timestamp}:{entry.Timestamp.Millisecond}";
+            String time = $"{entry.Timestamp}:{entry.Timestamp.Millisecond:D3}";
             String level = entry.Level.ToString();
 
             if (streamWriter != null)
