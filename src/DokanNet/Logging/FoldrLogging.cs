@@ -139,7 +139,7 @@ namespace DokanNet.Logging
                 // Opens in append mode and reopens once per batch, which releases the file between
                 // batches.
                 Directory.CreateDirectory(BaseDirectory);
-                using (System.IO.StreamWriter stream = (new StreamWriter(LoggingFilename, true)))
+                using (StreamWriter stream = new StreamWriter(LoggingFilename, true))
                     logBatchOfQueuedEntries(stream);
             }
             catch (Exception e)
@@ -150,7 +150,7 @@ namespace DokanNet.Logging
             }
         }
 
-        private static void logBatchOfQueuedEntries(System.IO.StreamWriter writer)
+        private static void logBatchOfQueuedEntries(StreamWriter writer)
         {
             // Entries added while a batch is writing join the same batch, because the count is
             // checked again on every pass.
