@@ -142,7 +142,7 @@ namespace DokanNet.Logging
                 using (StreamWriter stream = new StreamWriter(LoggingFilename, true))
                     logBatchOfQueuedEntries(stream);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // If the file cannot be opened, the batch is still drained with no writer, so
                 // those messages are dropped and the queue does not grow.
@@ -187,7 +187,7 @@ namespace DokanNet.Logging
                 {
                     streamWriter.WriteLine($"{time} : {level}: {entry.Message}");
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
                 }
